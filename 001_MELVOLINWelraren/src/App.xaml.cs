@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+
+
+namespace MELVOLIN.Welraren
+{
+    /// <summary>
+    /// Interaction logic for App.xaml
+    /// </summary>
+    public partial class App : Application
+    {   
+        
+    }
+}

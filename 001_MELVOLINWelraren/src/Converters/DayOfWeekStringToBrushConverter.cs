@@ -1,0 +1,41 @@
+using System;
+using System.Windows.Data;
+using System.Windows.Media;
+
+namespace MELVOLIN.Welraren.Converters
+{
+    public class DayOfWeekStringToBrushConverter : IValueConverter
+    {
+        static readonly SolidColorBrush _sunday = new SolidColorBrush(Color.FromRgb(255, 95, 95));
+        static readonly SolidColorBrush _satureday = new SolidColorBrush(Color.FromRgb(81, 145, 209));
+        static readonly SolidColorBrush _default = new SolidColorBrush(Color.FromRgb(105, 118, 131));
+
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Compares against the current culture's abbreviated names, so the value must be a
+            // string in that culture; index 0 is Sunday and index 6 is Saturday.
+            if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[0].Equals(value))
+            {
+                return _sunday;
+            }
+            else if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[6].Equals(value))
+            {
+                return _satureday;
+            }
+
+            return _default;
+        }
+
+        /// <summary>
+        /// One-way only; converting back always returns null.
+        /// </summary>
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return null;
+        }
+
+        #endregion
+    }
+}
