@@ -138,25 +138,35 @@ namespace MELVOLIN.Welraren.Engine
                 account.IsMg = Convert.ToBoolean(row["is_mg"]);
                 account.SyncDeviceTime = Convert.ToBoolean(row["sync_time"]);
                 account.Device = (string)row["device"];
-                DataTable datasTable = _sqlLite.GetDataTable(string.Format("select * from datas where account = {0} order by date desc", account.Id));
-                foreach(DataRow item in datasTable.Rows)
-                {
-                    Data result = new Data();
-                    result.Id = (int)(long)item["id"];
-                    result.DateTime = (DateTime)item["date"];
-                    result.Flags = (DataFlags)(int)(long)item["flag"];                    
-                    result.Value = (double)(decimal)item["value"];
-                    result.Step =(int) (long)item["step"];
-                    result._isShow = Convert.ToBoolean(item["show"]);
-                    result.IsUIModified = false;                    
-                    account.Datas.Add(result);
-                }
+                account.Datas = GetDatas(account.Id);
                 return account;
             }
             catch(Exception)
             {
             }
             return null;
+        }
+
+        /// <summary>
+        /// The account's readings, newest first.
+        /// </summary>
+        public List<Data> GetDatas(int accountId)
+        {
+            List<Data> datas = new List<Data>();
+            DataTable datasTable = _sqlLite.GetDataTable(string.Format("select * from datas where account = {0} order by date desc", accountId));
+            foreach(DataRow item in datasTable.Rows)
+            {
+                Data result = new Data();
+                result.Id = (int)(long)item["id"];
+                result.DateTime = (DateTime)item["date"];
+                result.Flags = (DataFlags)(int)(long)item["flag"];                    
+                result.Value = (double)(decimal)item["value"];
+                result.Step =(int) (long)item["step"];
+                result._isShow = Convert.ToBoolean(item["show"]);
+                result.IsUIModified = false;                    
+                datas.Add(result);
+            }
+            return datas;
         }
 
         private static string EscapeSql(string value)

@@ -16,7 +16,20 @@ namespace MELVOLIN.Welraren.Engine
         Sleep = 8,
         BeforeMeal = 16,
         AfterMeal = 32,
+        Dawn = 64,
+        Measurment = 128,
         HasStep = 256,
-        Direct = 4096   // 不使用平台算法
+        HYPO = 512,
+        Direct = 4096,   // 不使用平台算法
+
+        // Other names the program uses for the members above.
+        PreMeal = BeforeMeal,
+        PostMeal = AfterMeal,
+        AM = Breakfast,
+        PM = Lunch,
+        EVE = Dinner,
+        Morning = Breakfast,
+        Afternoon = Lunch,
+        Evening = Dinner
     }
 }

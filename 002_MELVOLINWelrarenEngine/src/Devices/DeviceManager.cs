@@ -11,8 +11,6 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using MELVOLIN.Welraren.Devices;
-using MELVOLIN.Welraren.Enums;
 
 namespace MELVOLIN.Welraren.Engine.Devices
 {
@@ -40,6 +38,8 @@ namespace MELVOLIN.Welraren.Engine.Devices
         public SynchronizationContext _context;
         private SerialPortInfo _connectedSerialPortInfo;
         private DateTime _lastPeakTime;
+        private ManagementEventWatcher _arrivalWatcher;
+        private ManagementEventWatcher _removalWatcher;
 
         /// <summary>
         /// Created on first access. Construction composes the imports and starts the watcher task.
@@ -80,6 +80,7 @@ namespace MELVOLIN.Welraren.Engine.Devices
             // A plain SynchronizationContext posts to the thread pool, so events are raised on
             // pool threads, not a UI thread.
             _context = new SynchronizationContext();
+            InitializeUsbWatchers();
             InitializeDeviceWatcherTask();
         }
 
@@ -234,6 +235,7 @@ namespace MELVOLIN.Welraren.Engine.Devices
 
                     if (!string.IsNullOrEmpty(message))
                     {
+                        _lastPeakTime = DateTime.Now;
                         return message;
                     }
 
@@ -385,6 +387,25 @@ namespace MELVOLIN.Welraren.Engine.Devices
             finally
             {
                 _isScanning = false;
+            }
+        }
+
+        /// <summary>
+        /// Watches USB arrival and removal through WMI; where WMI is missing nothing is watched.
+        /// </summary>
+        private void InitializeUsbWatchers()
+        {
+            try
+            {
+                _arrivalWatcher = new ManagementEventWatcher("SELECT * FROM __InstanceCreationEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBControllerDevice'");
+                _arrivalWatcher.EventArrived += DeviceConnected;
+                _arrivalWatcher.Start();
+                _removalWatcher = new ManagementEventWatcher("SELECT * FROM __InstanceDeletionEvent WITHIN 2 WHERE TargetInstance ISA 'Win32_USBControllerDevice'");
+                _removalWatcher.EventArrived += DeviceDisconnected;
+                _removalWatcher.Start();
+            }
+            catch (Exception)
+            {
             }
         }
 
