@@ -75,15 +75,15 @@ namespace MELVOLIN.Welraren
 
             // Both ends must lie inside the allowed limits for the selected unit. The limits are
             // checked before the order of min and max.
-            if (isMgDl && (Settings.Default.MinValueMg > min || Settings.Default.MaxValueMg < max))
+            if (isMgDl && (Properties.Settings.Default.MinValueMg > min || Properties.Settings.Default.MaxValueMg < max))
             {
-                MessageBox.Show(string.Format(LanguageProvider.Instance["Account_Validation_MinMax"], Settings.Default.MinValueMg, Settings.Default.MaxValueMg), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(string.Format(LanguageProvider.Instance["Account_Validation_MinMax"], Properties.Settings.Default.MinValueMg, Properties.Settings.Default.MaxValueMg), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
 
                 return;
             }
-            else if (!isMgDl && (Settings.Default.MinValueMmol > min || Settings.Default.MaxValueMmol < max))
+            else if (!isMgDl && (Properties.Settings.Default.MinValueMmol > min || Properties.Settings.Default.MaxValueMmol < max))
             {
-                MessageBox.Show(string.Format(LanguageProvider.Instance["Account_Validation_MinMax"], Settings.Default.MinValueMmol, Settings.Default.MaxValueMmol), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                MessageBox.Show(string.Format(LanguageProvider.Instance["Account_Validation_MinMax"], Properties.Settings.Default.MinValueMmol, Properties.Settings.Default.MaxValueMmol), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
 
                 return;
             }

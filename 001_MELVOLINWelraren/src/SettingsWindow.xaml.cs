@@ -68,6 +68,12 @@ namespace MELVOLIN.Welraren
             }
             else
             {
+                Result.Password = PART_Password.Password;
+                Result.Breafast = PART_Breafast.SelectedTime;
+                Result.Lunch = PART_Lunch.SelectedTime;
+                Result.Dinner = PART_Dinner.SelectedTime;
+                Result.Sleep = PART_Sleep.SelectedTime;
+
                 if (Engine.DB.Instance.UpdateAccount(Result))
                 {
                     LanguageProvider.Instance["Account_SuccessSetting"].Information("Welraren");
@@ -77,13 +83,6 @@ namespace MELVOLIN.Welraren
                 {
                     LanguageProvider.Instance["Account_FailSetting"].Information("Welraren");
                 }
-
-                // Meal and sleep times are copied into Result only after UpdateAccount has run, so
-                // the saved record keeps the earlier times while Result carries the picked ones.
-                Result.Breafast = PART_Breafast.SelectedTime;
-                Result.Lunch = PART_Lunch.SelectedTime;
-                Result.Dinner = PART_Dinner.SelectedTime;
-                Result.Sleep = PART_Sleep.SelectedTime;
             }
         }
 

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using MELVOLIN.Welraren.Engine;
 using MELVOLIN.Welraren.Engine.Devices;
 using Microsoft.Win32;
-using TrueVoid.Utils;
 using System.Windows.Controls;
 using MELVOLIN.Welraren.Controls;
 using System.IO;
