@@ -150,10 +150,13 @@ namespace MELVOLIN.Welraren.Controls
 
                 PART_MonthView = PART_CalendarItem.FindChild<Grid>("PART_MonthView");
                 PART_WeekDays = PART_CalendarItem.FindChild<Grid>("PART_WeekDays");
-                // The template must supply PART_WeekBack, because the Click subscription below
-                // dereferences it.
+                // The template must supply PART_WeekBack, PART_Today, PART_WeekNextButton and
+                // PART_WeekPreviousButton, because the Click subscriptions below dereference them.
                 Button PART_WeekBack = PART_CalendarItem.FindChild<System.Windows.Controls.Button>("PART_WeekBack");
                 PART_WeekBack.Click += PART_WeekBack_Click;
+                PART_CalendarItem.FindChild<Button>("PART_Today").Click += PART_Today_Click;
+                PART_CalendarItem.FindChild<Button>("PART_WeekNextButton").Click += PART_WeekNextButton_Click;
+                PART_CalendarItem.FindChild<Button>("PART_WeekPreviousButton").Click += PART_WeekPreviousButton_Click;
 
                 foreach (System.Windows.Controls.Primitives.CalendarDayButton child in CalendarDayButtons)
                 {
