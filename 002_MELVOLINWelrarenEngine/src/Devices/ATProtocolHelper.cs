@@ -27,17 +27,22 @@ namespace MELVOLIN.Welraren.Engine.Devices
 
         public override string GetFirmwareVersion(ICommandInvoker invoker)
         {
-            return ExtractData(invoker.InvokeCommand(BuildCommand("FW")));
+            return Request(invoker, "FW");
         }
 
         public override string GetDeviceType(ICommandInvoker invoker)
         {
-            return ExtractData(invoker.InvokeCommand(BuildCommand("TYPE")));
+            return Request(invoker, "TYPE");
         }
 
         public override string GetSerial(ICommandInvoker invoker)
         {
-            return ExtractData(invoker.InvokeCommand(BuildCommand("SN")));
+            return Request(invoker, "SN");
+        }
+
+        private string Request(ICommandInvoker invoker, string command)
+        {
+            return ExtractData(invoker.InvokeCommand(BuildCommand(command)));
         }
 
         /// <summary>
