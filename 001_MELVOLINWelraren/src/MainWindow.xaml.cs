@@ -21,9 +21,11 @@ namespace MELVOLIN.Welraren
         public MainWindow()
         {
             DataContext = _viewModel;
-            _viewModel.InitializeCommands(CommandBindings);
 
             InitializeComponent();
+
+            // The commands belong to the logged-in content, so none runs before log-in.
+            _viewModel.InitializeCommands(PART_Content.CommandBindings);
 
             PART_Name.Focus();
 

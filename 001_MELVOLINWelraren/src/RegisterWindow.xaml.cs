@@ -160,14 +160,14 @@ namespace MELVOLIN.Welraren
             if (data.DateTime.Hour < 6)
                 flags |= DataFlags.Dawn;
             else if (data.DateTime.Hour < 12)
-                flags |= DataFlags.Morning;
+                flags |= DataFlags.Breakfast;
             else if (data.DateTime.Hour < 18)
-                flags |= DataFlags.Afternoon;
+                flags |= DataFlags.Lunch;
             else
-                flags |= DataFlags.Evening;
+                flags |= DataFlags.Dinner;
 
             // Even hours are marked pre-meal and odd hours post-meal.
-            flags |= data.DateTime.Hour % 2 == 0 ? DataFlags.PreMeal : DataFlags.PostMeal;
+            flags |= data.DateTime.Hour % 2 == 0 ? DataFlags.BeforeMeal : DataFlags.AfterMeal;
             flags |= DataFlags.Measurment;
           
             data.Flags = flags;

@@ -106,19 +106,19 @@ namespace MELVOLIN.Welraren
             PART_AvgGraph.Values.Add(datas.Where(d => !d.IsBeforeMeal && !d.IsAfterMeal).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
 
             PART_AvgGraph.Values.Add(datas
-                .Where(d => d.IsBeforeMeal && d.Flags.HasFlag(DataFlags.AM)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
+                .Where(d => d.IsBeforeMeal && d.Flags.HasFlag(DataFlags.Breakfast)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
             PART_AvgGraph.Values.Add(datas
-                .Where(d => d.IsAfterMeal && d.Flags.HasFlag(DataFlags.AM)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
+                .Where(d => d.IsAfterMeal && d.Flags.HasFlag(DataFlags.Breakfast)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
 
             PART_AvgGraph.Values.Add(datas
-                .Where(d => d.IsBeforeMeal && d.Flags.HasFlag(DataFlags.PM)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
+                .Where(d => d.IsBeforeMeal && d.Flags.HasFlag(DataFlags.Lunch)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
             PART_AvgGraph.Values.Add(datas
-                .Where(d => d.IsAfterMeal && d.Flags.HasFlag(DataFlags.PM)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
+                .Where(d => d.IsAfterMeal && d.Flags.HasFlag(DataFlags.Lunch)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
 
             PART_AvgGraph.Values.Add(datas
-                .Where(d => d.IsBeforeMeal && d.Flags.HasFlag(DataFlags.EVE)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
+                .Where(d => d.IsBeforeMeal && d.Flags.HasFlag(DataFlags.Dinner)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
             PART_AvgGraph.Values.Add(datas
-                .Where(d => d.IsAfterMeal && d.Flags.HasFlag(DataFlags.EVE)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
+                .Where(d => d.IsAfterMeal && d.Flags.HasFlag(DataFlags.Dinner)).Average(d => (double?)d.GetUnitValue(IsMgUnit)) ?? 0d);
 
             // This average takes every reading flagged HYPO, whatever its meal state.
             PART_AvgGraph.Values.Add(datas

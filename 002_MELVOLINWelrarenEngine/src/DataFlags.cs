@@ -20,16 +20,6 @@ namespace MELVOLIN.Welraren.Engine
         Measurment = 128,
         HasStep = 256,
         HYPO = 512,
-        Direct = 4096,   // 不使用平台算法
-
-        // Other names the program uses for the members above.
-        PreMeal = BeforeMeal,
-        PostMeal = AfterMeal,
-        AM = Breakfast,
-        PM = Lunch,
-        EVE = Dinner,
-        Morning = Breakfast,
-        Afternoon = Lunch,
-        Evening = Dinner
+        Direct = 4096   // 不使用平台算法
     }
 }

@@ -79,12 +79,13 @@ namespace MELVOLINWelraren.Tests
         }
 
         [Fact]
-        public void GetDatas_DownloadsGmateOriginsLayout()
+        public void GetDatas_DownloadsGmateOriginsLayout_LeavingOutBadLengthsAndDates()
         {
             ScriptedMeter meter = new ScriptedMeter();
-            meter.Replies["AT+CNT\r"] = "+CNT:2\r\n";
+            meter.Replies["AT+CNT\r"] = "+CNT:3\r\n";
             meter.Replies["AT+REC=1\r"] = "+REC:000100124031508300001102105\r\n";
-            meter.Replies["AT+REC=2\r"] = "+REC:0002001240315\r\n";
+            meter.Replies["AT+REC=2\r"] = "+REC:000200124133208300001102105\r\n";
+            meter.Replies["AT+REC=3\r"] = "+REC:0003001240315\r\n";
 
             List<Data> datas = Run(DeviceManager.Instance.GetDevice<GmateOrigin>(), meter, d => d.GetDatas(null));
 

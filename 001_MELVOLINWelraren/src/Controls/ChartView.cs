@@ -276,7 +276,8 @@ namespace MELVOLIN.Welraren.Controls
                 ReleaseMouseCapture();
                 var translate = PART_Range.RenderTransform as TranslateTransform;
 
-                if (translate != null && !double.IsNaN(PART_Range.Width))
+                // A click collapses the band and leaves its last size, so only a shown band is raised.
+                if (PART_Range.Visibility == Visibility.Visible && translate != null && !double.IsNaN(PART_Range.Width))
                 {
                     var start = GetDateTimeFromOffset(translate.X);
                     var end = GetDateTimeFromOffset(translate.X + PART_Range.Width);
@@ -571,6 +572,8 @@ namespace MELVOLIN.Welraren.Controls
 
         protected override void OnRender(DrawingContext drawingContext)
         {
+            // Only a series drawn below can be hit.
+            _beforeMealsPoint = _afterMealsPoint = _notMarkedDataPoint = _stepsPoint = null;
             // Clip to the control so the long crosshair lines and axis labels cannot draw outside
             // it.
             drawingContext.PushClip(new RectangleGeometry(new Rect(0, 0, this.ActualWidth, this.ActualHeight)));
@@ -651,8 +654,7 @@ namespace MELVOLIN.Welraren.Controls
 
             if (IsBeforeMealShow && _beforeMeals != null && !double.IsInfinity(yAxisRatio))
             {
-                // The hit-test dictionaries are filled only here. A series that is switched off or
-                // empty keeps its points from the last render, so they can still be hit.
+                // The hit-test dictionaries are filled only here.
                 _beforeMealsPoint = RenderValues(drawingContext, _beforeMeals, dataArea, new SolidColorBrush(Color.FromRgb(93, 191, 163)), yAxisRatio, GetYFromValue);
             }
 

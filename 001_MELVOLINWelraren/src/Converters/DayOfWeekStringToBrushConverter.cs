@@ -14,13 +14,13 @@ namespace MELVOLIN.Welraren.Converters
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Compares against the current culture's abbreviated names, so the value must be a
-            // string in that culture; index 0 is Sunday and index 6 is Saturday.
-            if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[0].Equals(value))
+            // Compares against the current culture's shortest names, which CalendarItem titles the
+            // days with; index 0 is Sunday and index 6 is Saturday.
+            if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortestDayNames[0].Equals(value))
             {
                 return _sunday;
             }
-            else if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.AbbreviatedDayNames[6].Equals(value))
+            else if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortestDayNames[6].Equals(value))
             {
                 return _satureday;
             }

@@ -34,9 +34,10 @@ namespace MELVOLIN.Welraren.Engine.Devices
 
             #region Record
             Data data = new Data();
-            // The two-digit year is taken as 20xx. A malformed date throws here instead of
-            // returning null.
-            data.DateTime = DateTime.Parse(String.Format("20{0}-{1}-{2} {3}:{4}:{5}", year, month, day, hour, minute, second));
+            // The two-digit year is taken as 20xx. A malformed date drops the record as null.
+            DateTime dateTime;
+            if (!DateTime.TryParse(String.Format("20{0}-{1}-{2} {3}:{4}:{5}", year, month, day, hour, minute, second), out dateTime)) return null;
+            data.DateTime = dateTime;
             // Any other period code leaves Flags at its default.
             if (peroid == "00")
             {
