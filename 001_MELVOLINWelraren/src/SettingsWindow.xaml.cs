@@ -45,8 +45,10 @@ namespace MELVOLIN.Welraren
         #region Event Handlers
         private void PART_Save_Click(object sender, RoutedEventArgs e)
         {
-            double val1 = double.Parse(PART_ManagementMinimum.Text);
-            double val2 = double.Parse(PART_ManagementMaximum.Text);
+            double val1, val2;
+            // Unparsable text leaves 0 here, which then goes through the limit checks.
+            double.TryParse(PART_ManagementMinimum.Text, out val1);
+            double.TryParse(PART_ManagementMaximum.Text, out val2);
 
             // Limits are checked in the unit currently selected, against that unit's configured
             // bounds; the low value may not fall below the lower bound nor the high value exceed
@@ -100,8 +102,7 @@ namespace MELVOLIN.Welraren
         {
             double tempMin;
             double tempMax;
-            // A text that fails to parse converts as 0 instead of throwing; Save, by contrast,
-            // uses double.Parse and throws on the same text.
+            // A text that fails to parse converts as 0 instead of throwing, as in Save.
             double.TryParse(PART_ManagementMinimum.Text, out tempMin);
             double.TryParse(PART_ManagementMaximum.Text, out tempMax);
 

@@ -62,6 +62,12 @@ namespace MELVOLINWelraren.Tests
             Assert.True(newest.IsAfterMeal);
             Assert.Equal(180.5 / 18, newest.GetUnitValue(false));
             Assert.False(newest.IsUIModified);
+
+            // Two passwords of other letters than ASCII's are told apart.
+            string other = NewName();
+            Create(other, "비밀번호");
+            Assert.Null(DB.Instance.LoginAccount(other, "암호문자"));
+            Assert.NotNull(DB.Instance.LoginAccount(other, "비밀번호"));
         }
 
         [Fact]

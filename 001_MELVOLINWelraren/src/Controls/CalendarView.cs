@@ -165,6 +165,8 @@ namespace MELVOLIN.Welraren.Controls
                     child.DataContextChanged += new DependencyPropertyChangedEventHandler(dayButton_DataContextChanged);
                     OnUpdateDayButton(child);
                 }
+                // A week selected before loading is shown now that its parts are found.
+                OnUpdateWeekView();
             }
         }
         private void PART_Today_Click(object sender, RoutedEventArgs e)
@@ -323,7 +325,8 @@ namespace MELVOLIN.Welraren.Controls
         private void OnUpdateWeekView()
         {
             Week week = GetSelectedWeek(this);
-            if (week == null) return;
+            // Before loading, PART_WeekDays is not found yet. Loaded calls this again.
+            if (week == null || PART_WeekDays == null) return;
 
             // PART_WeekDays must hold at least seven CalendarDayButtons. Index 0 is Sunday.
             for (int i = 0; i < 7; i++)

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -118,8 +119,8 @@ namespace MELVOLIN.Welraren.Controls
         protected override void OnRender(DrawingContext drawingContext)
         {
             // Fills the area left over after the axis column and strip. A control narrower than 60
-            // or shorter than 50 gives a negative size, which Rect does not accept.
-            Rect plotRect = new Rect(60, 0, this.ActualWidth - 60, this.ActualHeight - 50);
+            // or shorter than 50 gets an empty area, as Rect takes no negative size.
+            Rect plotRect = new Rect(60, 0, Math.Max(0, this.ActualWidth - 60), Math.Max(0, this.ActualHeight - 50));
 
             drawingContext.DrawRectangle(Brushes.White, null, plotRect);
 

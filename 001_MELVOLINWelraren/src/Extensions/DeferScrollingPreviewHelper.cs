@@ -62,11 +62,14 @@ namespace MELVOLIN.Welraren.Extensions
             // Selector의 Template을 사용중인 경우 UI 요소가 생성되기 전에 ScrollBar를 찾지 못하기 때문에 Template을 Apply해준다.
             if (ScrollViewer == null)
             {
-                // LoadContent builds a fresh copy of the template, not the Selector's live tree;
-                // the binding below is added to that copy's ScrollViewer.
-                var Root = Selector.Template.LoadContent();
-                ScrollViewer = GetVisualChild<ScrollViewer>(Root);
+                Selector.ApplyTemplate();
+                ScrollViewer = GetVisualChild<ScrollViewer>(Selector);
             }
+
+            // A template with no scroll viewer has nothing to preview, and a Selector loaded again
+            // already has its binding.
+            if (ScrollViewer == null || ScrollViewer.CommandBindings.OfType<CommandBinding>().Any(b => b.Command == ScrollBar.DeferScrollToVerticalOffsetCommand))
+                return;
 
             // Only the CanExecute handler is given, so the preview updates while the thumb is
             // dragged, and the execute handler is left null.

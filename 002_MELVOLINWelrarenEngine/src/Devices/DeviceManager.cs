@@ -345,12 +345,13 @@ namespace MELVOLIN.Welraren.Engine.Devices
             if(!IsEnabled) return;
             if (_isScanning) return;
 
+            SerialPortInfo serialPortInfo = null;
             try
             {
                 _isScanning = true;
                 if (ConnectedDevice == null)
                 {
-                    var serialPortInfo = GetAvailablePort();
+                    serialPortInfo = GetAvailablePort();
                     if (serialPortInfo != null && !string.IsNullOrEmpty(serialPortInfo.Port))
                     {
                         string deviceType;
@@ -383,6 +384,14 @@ namespace MELVOLIN.Welraren.Engine.Devices
             }
             catch (Exception)
             {
+                // A port that does not open, or a query that throws, fails the connection begun
+                // above, and a device half set up is let go.
+                SerialPortSafeClose();
+                if (ConnectedDevice != null)
+                    ConnectedDevice.Close();
+                ConnectedDevice = null;
+                if (serialPortInfo != null)
+                    OnConnectionFail(String.Empty, String.Empty);
             }
             finally
             {
@@ -471,8 +480,11 @@ namespace MELVOLIN.Welraren.Engine.Devices
 
         private void OnConnected(DeviceBase device)
         {
-            // Needed because GetSerialAndDeviceType leaves the port closed.
+            // Needed because GetSerialAndDeviceType leaves the port closed. A port that does not
+            // open fails the connection in ScanDevice.
             SerialPortSafeOpen();
+            if (!_serialPort.IsOpen)
+                throw new InvalidOperationException(_serialPort.PortName);
 
             device.Open(this);
 
