@@ -140,7 +140,7 @@ namespace MELVOLIN.Welraren.Controls
 
         /// <summary>
         /// Plot rectangle inside the control: 60 px axis strips left and right, 50 px label strip
-        /// at the bottom. OnRender repeats these margins literally, so change both together.
+        /// at the bottom.
         /// </summary>
         private Rect DataArea { get { return new Rect(60, 0, Math.Max(0, ActualWidth - 120), Math.Max(0, ActualHeight - 50)); } }
 
@@ -577,7 +577,7 @@ namespace MELVOLIN.Welraren.Controls
             // Clip to the control so the long crosshair lines and axis labels cannot draw outside
             // it.
             drawingContext.PushClip(new RectangleGeometry(new Rect(0, 0, this.ActualWidth, this.ActualHeight)));
-            var dataArea = new Rect(60, 0, Math.Max(0, ActualWidth - 120), Math.Max(0, ActualHeight - 50));
+            var dataArea = DataArea;
             drawingContext.DrawRectangle(Brushes.White, null, dataArea);
             drawingContext.DrawRectangle(_axisBackgroundBrush, null, new Rect(0, 0, 60, dataArea.Height));
             drawingContext.DrawRectangle(_axisBackgroundBrush, null, new Rect(dataArea.Left, dataArea.Height, dataArea.Width, 50));
