@@ -74,8 +74,8 @@ namespace MELVOLIN.Welraren.Engine.Devices
         {
             _serialPort = new SerialPort();
             // Devices and protocol helpers are imported only from this assembly.
-            var dirCat = new AssemblyCatalog(Assembly.GetExecutingAssembly());
-            var container = new CompositionContainer(dirCat);
+            var catalog = new AssemblyCatalog(Assembly.GetExecutingAssembly());
+            var container = new CompositionContainer(catalog);
             container.ComposeParts(this);
             // A plain SynchronizationContext posts to the thread pool, so events are raised on
             // pool threads, not a UI thread.

@@ -28,7 +28,7 @@ namespace MELVOLIN.Welraren.Engine.Devices
 
             String count = result.Substring(19, 2);
             String tag = result.Substring(21, 1);
-            String peroid = result.Substring(22, 2);
+            String period = result.Substring(22, 2);
 
             String value = result.Substring(24, 3);
 
@@ -39,15 +39,15 @@ namespace MELVOLIN.Welraren.Engine.Devices
             if (!DateTime.TryParse(String.Format("20{0}-{1}-{2} {3}:{4}:{5}", year, month, day, hour, minute, second), out dateTime)) return null;
             data.DateTime = dateTime;
             // Any other period code leaves Flags at its default.
-            if (peroid == "00")
+            if (period == "00")
             {
                 data.Flags = DataFlags.None;
             }
-            else if (peroid == "01")
+            else if (period == "01")
             {
                 data.Flags = DataFlags.BeforeMeal;
             }
-            else if (peroid == "02")
+            else if (period == "02")
             {
                 data.Flags = DataFlags.AfterMeal;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using I = MELVOLIN.Welraren.Engine.Devices;
 
 namespace MELVOLIN.Welraren.Engine.Devices
 {
