@@ -45,25 +45,25 @@ namespace MELVOLIN.Welraren
         #region Event Handlers
         private void PART_Save_Click(object sender, RoutedEventArgs e)
         {
-            double val1, val2;
+            double min, max;
             // Unparsable text leaves 0 here, which then goes through the limit checks.
-            double.TryParse(PART_ManagementMinimum.Text, out val1);
-            double.TryParse(PART_ManagementMaximum.Text, out val2);
+            double.TryParse(PART_ManagementMinimum.Text, out min);
+            double.TryParse(PART_ManagementMaximum.Text, out max);
 
             // Limits are checked in the unit currently selected, against that unit's configured
             // bounds; the low value may not fall below the lower bound nor the high value exceed
             // the upper bound.
-            if (Result.IsMg && (Properties.Settings.Default.MinValueMg > val1 || Properties.Settings.Default.MaxValueMg < val2))
+            if (Result.IsMg && (Properties.Settings.Default.MinValueMg > min || Properties.Settings.Default.MaxValueMg < max))
             {
                 MessageBox.Show(string.Format(LanguageProvider.Instance["Account_Validation_MinMax"],
                     Properties.Settings.Default.MinValueMg, Properties.Settings.Default.MaxValueMg), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
-            else if (!Result.IsMg && (Properties.Settings.Default.MinValueMmol > val1 || Properties.Settings.Default.MaxValueMmol < val2))
+            else if (!Result.IsMg && (Properties.Settings.Default.MinValueMmol > min || Properties.Settings.Default.MaxValueMmol < max))
             {
                 MessageBox.Show(string.Format(LanguageProvider.Instance["Account_Validation_MinMax"],
                     Properties.Settings.Default.MinValueMmol, Properties.Settings.Default.MaxValueMmol), "Error", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
-            else if (val1 > val2)
+            else if (min > max)
             {
                 MessageBox.Show(LanguageProvider.Instance["Account_Validation_MinLargeThanMax"],
                                 "Error", MessageBoxButton.OK, MessageBoxImage.Warning);

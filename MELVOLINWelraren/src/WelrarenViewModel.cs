@@ -247,16 +247,16 @@ namespace MELVOLIN.Welraren
             if (saveFile.ShowDialog() == false)
                 return;
 
-            StringBuilder b = new StringBuilder();
+            StringBuilder csv = new StringBuilder();
             // Header 추가
-            b.AppendLine(@"""DateTime"",""Value"",""Step"",""Flags""");
+            csv.AppendLine(@"""DateTime"",""Value"",""Step"",""Flags""");
 
             foreach (var data in Account.Datas)
             {
                 // Fields are wrapped in quotes, but quotes inside a value are written unchanged;
                 // DateTime and Value use the current culture's format.
-                b.AppendFormat(@"""{0}"",""{1}"",""{2}"",""{3}""", data.DateTime, data.Value, data.Step, data.Flags.ToString());
-                b.AppendLine();
+                csv.AppendFormat(@"""{0}"",""{1}"",""{2}"",""{3}""", data.DateTime, data.Value, data.Step, data.Flags.ToString());
+                csv.AppendLine();
             }
 
             // File.WriteAllText already overwrites an existing file; the delete only makes sure
@@ -265,7 +265,7 @@ namespace MELVOLIN.Welraren
                 File.Delete(saveFile.FileName);
 
             // Encoding.UTF8 writes a byte order mark at the start of the file.
-            File.WriteAllText(saveFile.FileName, b.ToString(), Encoding.UTF8);
+            File.WriteAllText(saveFile.FileName, csv.ToString(), Encoding.UTF8);
         }
 
         /// <summary>
@@ -288,10 +288,10 @@ namespace MELVOLIN.Welraren
             // skipped. For example, from March with no April readings but one on 12 June, the view
             // jumps to June.
             var currentMonth = new DateTime(SelectedYear, SelectedMonth, 1).AddMonths(1);
-            var ie = Account.Datas.Select(d => d.DateTime).Where(d => d >= currentMonth);
-            if (ie.Any() == true)
+            var laterDates = Account.Datas.Select(d => d.DateTime).Where(d => d >= currentMonth);
+            if (laterDates.Any() == true)
             {
-                var nextMonth = ie.Min();
+                var nextMonth = laterDates.Min();
                 SelectedYear = nextMonth.Year;
                 SelectedMonth = nextMonth.Month;
             }
@@ -305,10 +305,10 @@ namespace MELVOLIN.Welraren
             var currentMonth = new DateTime(SelectedYear, SelectedMonth, 1);
             // Strictly before the first of the current month; the latest such reading sets the
             // month shown.
-            var ie = Account.Datas.Select(d => d.DateTime).Where(d => d < currentMonth);
-            if (ie.Any() == true)
+            var earlierDates = Account.Datas.Select(d => d.DateTime).Where(d => d < currentMonth);
+            if (earlierDates.Any() == true)
             {
-                var previousMonth = ie.Max();
+                var previousMonth = earlierDates.Max();
                 SelectedYear = previousMonth.Year;
                 SelectedMonth = previousMonth.Month;
             }
@@ -328,10 +328,10 @@ namespace MELVOLIN.Welraren
             var currentWeek = CalendarView.GetSelectedWeek(calendarView);
             // Strictly after the week's EndDate, so readings inside the current week never count
             // as the next week.
-            var ie = Account.Datas.Select(d => d.DateTime).Where(d => d > currentWeek.EndDate);
-            if (ie.Any() == true)
+            var laterDates = Account.Datas.Select(d => d.DateTime).Where(d => d > currentWeek.EndDate);
+            if (laterDates.Any() == true)
             {
-                var nextDay = ie.Min();
+                var nextDay = laterDates.Min();
                 // The week is rebuilt around the earliest later reading, so weeks without readings
                 // are skipped.
                 var nextWeek = CalendarView.Week.Create(nextDay);
@@ -349,10 +349,10 @@ namespace MELVOLIN.Welraren
             var currentWeek = CalendarView.GetSelectedWeek(calendarView);
             // Strictly before StartDate; the latest earlier reading decides which week is
             // selected.
-            var ie = Account.Datas.Select(d => d.DateTime).Where(d => d < currentWeek.StartDate);
-            if (ie.Any() == true)
+            var earlierDates = Account.Datas.Select(d => d.DateTime).Where(d => d < currentWeek.StartDate);
+            if (earlierDates.Any() == true)
             {
-                var previousDay = ie.Max();
+                var previousDay = earlierDates.Max();
                 var previousWeek = CalendarView.Week.Create(previousDay);
                 calendarView.ApplySelectedWeek(previousWeek);
             }

@@ -34,14 +34,12 @@ namespace MELVOLIN.Welraren.Controls
 
             if (Values == null || Values.Count == 0) return;
 
-            double mgFactor = WelrarenViewModel.GetIsMgUnit(this) ? 1 : 18;
-
             // The extra 20% keeps the tallest bar below the top line.
             double max = Values.Max() * 1.2;
 
             // Value units per pixel, so that max spans the 300-pixel scale. Example: a top value
             // of 250 gives max 300 and a factor of 1, and the labels read 300, 250, ... 0.
-            mgFactor = max / 300;
+            double valuePerPixel = max / 300;
 
             // Small ranges such as mmol values below 5 keep one decimal place so the labels stay
             // distinct.
@@ -52,9 +50,9 @@ namespace MELVOLIN.Welraren.Controls
             // Draw the Lines
             for (int i = 0; i < 7; i++)
             {
-                // Line i sits at y = i*50, so the top line shows 6*50*mgFactor and the bottom line
-                // (y = 300) shows 0.
-                var label = (6 - i) * 50 * mgFactor;
+                // Line i sits at y = i*50, so the top line shows 6*50*valuePerPixel and the bottom
+                // line (y = 300) shows 0.
+                var label = (6 - i) * 50 * valuePerPixel;
 
                 drawingContext.DrawLine(pen, new Point(30, i * 50), new Point(ActualWidth, i * 50));
 
@@ -65,8 +63,8 @@ namespace MELVOLIN.Welraren.Controls
                 drawingContext.DrawText(formattedText, new Point(25, i * 50 - formattedText.Height / 2));
             }
 
-            // Mirrors about y = 150, mapping y to 300 - y, so bars of height Values[i]/mgFactor
-            // grow upward from the zero line.
+            // Mirrors about y = 150, mapping y to 300 - y, so bars of height
+            // Values[i]/valuePerPixel grow upward from the zero line.
             drawingContext.PushTransform(new ScaleTransform(1, -1) { CenterX = 0, CenterY = 150 });
 
             drawingContext.PushTransform(new TranslateTransform(10, 0));
@@ -74,10 +72,10 @@ namespace MELVOLIN.Welraren.Controls
 
             for (int i = 0; i < Values.Count; i++)
             {
-                drawingContext.DrawRectangle(BarBrushes[i], null, new Rect(offsets[i], 0, 40, Values[i] / mgFactor));
+                drawingContext.DrawRectangle(BarBrushes[i], null, new Rect(offsets[i], 0, 40, Values[i] / valuePerPixel));
                 // A half-opaque white overlay lightens the bar colour.
                 drawingContext.PushOpacity(.5);
-                drawingContext.DrawRectangle(Brushes.White, null, new Rect(offsets[i], 0, 40, Values[i] / mgFactor));
+                drawingContext.DrawRectangle(Brushes.White, null, new Rect(offsets[i], 0, 40, Values[i] / valuePerPixel));
                 drawingContext.Pop();
             }
 

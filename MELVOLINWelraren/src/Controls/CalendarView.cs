@@ -56,9 +56,9 @@ namespace MELVOLIN.Welraren.Controls
             {
                 if (PART_MonthView != null)
                 {
-                    foreach (object child in PART_MonthView.Children.OfType<System.Windows.Controls.Primitives.CalendarDayButton>())
+                    foreach (System.Windows.Controls.Primitives.CalendarDayButton child in PART_MonthView.Children.OfType<System.Windows.Controls.Primitives.CalendarDayButton>())
                     {
-                        yield return child as System.Windows.Controls.Primitives.CalendarDayButton;
+                        yield return child;
                     }
                 }
             }
@@ -152,8 +152,7 @@ namespace MELVOLIN.Welraren.Controls
                 PART_WeekDays = PART_CalendarItem.FindChild<Grid>("PART_WeekDays");
                 // The template must supply PART_WeekBack, PART_Today, PART_WeekNextButton and
                 // PART_WeekPreviousButton, because the Click subscriptions below dereference them.
-                Button PART_WeekBack = PART_CalendarItem.FindChild<System.Windows.Controls.Button>("PART_WeekBack");
-                PART_WeekBack.Click += PART_WeekBack_Click;
+                PART_CalendarItem.FindChild<Button>("PART_WeekBack").Click += PART_WeekBack_Click;
                 PART_CalendarItem.FindChild<Button>("PART_Today").Click += PART_Today_Click;
                 PART_CalendarItem.FindChild<Button>("PART_WeekNextButton").Click += PART_WeekNextButton_Click;
                 PART_CalendarItem.FindChild<Button>("PART_WeekPreviousButton").Click += PART_WeekPreviousButton_Click;
@@ -317,7 +316,7 @@ namespace MELVOLIN.Welraren.Controls
         /// Returns the week-of-year number of date, counting weeks from Sunday with the four-day
         /// rule for week 1.
         /// </summary>
-        public static int WeeksInYear(DateTime date)
+        public static int WeekOfYear(DateTime date)
         {
             System.Globalization.GregorianCalendar calendar = new System.Globalization.GregorianCalendar(System.Globalization.GregorianCalendarTypes.Localized);
             return calendar.GetWeekOfYear(date, System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Sunday);

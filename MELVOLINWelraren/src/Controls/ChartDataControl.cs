@@ -131,7 +131,6 @@ namespace MELVOLIN.Welraren.Controls
             // from the control's bottom. Example: a height of 350 gives an offset of 50, so lines
             // sit 100, 200 and 300 pixels above the bottom.
             var yOffset = ActualHeight % 100d;
-            var xOffset = ActualWidth % 100d;
 
             // The one extra pixel keeps the first x tick clear of the axis column edge.
             drawingContext.PushTransform(new TranslateTransform(61, 0));

@@ -231,7 +231,6 @@ namespace MELVOLIN.Welraren.Controls
             if (CanSelectRange)
             {
                 var start = e.GetPosition(this);
-                var datArea = DataArea;
                 // Capture keeps move and up events coming when the drag leaves the control, so the
                 // release always ends the selection.
                 CaptureMouse();
@@ -536,24 +535,24 @@ namespace MELVOLIN.Welraren.Controls
             // Each series is split into about 50 equal time buckets over the range. Example: a
             // 7-day week gives buckets of 7 × 24 / 50 ≈ 3.4 hours, and a year gives about 7.3
             // days.
-            double daysScle = TimeSpan.TicksPerDay * ((DisplayEndDate - DisplayStartDate).Days) / 50.0;
+            double bucketTicks;
             // A range under one whole day has .Days equal to 0, so the bucket width comes from
             // whole hours instead.
             if ((DisplayEndDate - DisplayStartDate).Days == 0)
-                daysScle = TimeSpan.TicksPerHour * ((DisplayEndDate - DisplayStartDate).Hours) / 50.0;
+                bucketTicks = TimeSpan.TicksPerHour * ((DisplayEndDate - DisplayStartDate).Hours) / 50.0;
             else
-                daysScle = TimeSpan.TicksPerDay * ((DisplayEndDate - DisplayStartDate).Days) / 50.0;
+                bucketTicks = TimeSpan.TicksPerDay * ((DisplayEndDate - DisplayStartDate).Days) / 50.0;
 
             // Readings in one bucket become one point at the earliest time in the bucket, with
             // their average value. SubItems keeps the originals for the tooltip.
-            _beforeMeals = datas.Where(d => d.IsBeforeMeal).GroupBy(d => (long)(d.DateTime.Ticks / daysScle)).Select(g => new Data(g.Min(gd => gd.DateTime), g.Average(d => d.GetUnitValue(isMg)), 0) { SubItems = g.ToList() }).ToList();
-            _afterMeals = datas.Where(d => d.IsAfterMeal).GroupBy(d => (long)(d.DateTime.Ticks / daysScle)).Select(g => new Data(g.Min(gd => gd.DateTime), g.Average(d => d.GetUnitValue(isMg)), 0) { SubItems = g.ToList() }).ToList();
+            _beforeMeals = datas.Where(d => d.IsBeforeMeal).GroupBy(d => (long)(d.DateTime.Ticks / bucketTicks)).Select(g => new Data(g.Min(gd => gd.DateTime), g.Average(d => d.GetUnitValue(isMg)), 0) { SubItems = g.ToList() }).ToList();
+            _afterMeals = datas.Where(d => d.IsAfterMeal).GroupBy(d => (long)(d.DateTime.Ticks / bucketTicks)).Select(g => new Data(g.Min(gd => gd.DateTime), g.Average(d => d.GetUnitValue(isMg)), 0) { SubItems = g.ToList() }).ToList();
             // Only readings with a step count go into this series, and the averaged step count is
             // truncated to a whole number.
-            _steps = datas.Where(d => d.HasStep).GroupBy(d => (long)(d.DateTime.Ticks / daysScle)).Select(g => new Data(g.Min(gd => gd.DateTime), (int)g.Average(d => d.Step), 0) { SubItems = g.ToList() }).ToList();
+            _steps = datas.Where(d => d.HasStep).GroupBy(d => (long)(d.DateTime.Ticks / bucketTicks)).Select(g => new Data(g.Min(gd => gd.DateTime), (int)g.Average(d => d.Step), 0) { SubItems = g.ToList() }).ToList();
             // A reading marked neither before nor after the meal goes into the unmarked series,
             // even if it also carries steps.
-            _notMarkedData = datas.Where(d => !d.IsBeforeMeal && !d.IsAfterMeal).GroupBy(d => (long)(d.DateTime.Ticks / daysScle)).Select(g => new Data(g.Min(gd => gd.DateTime), g.Average(d => d.GetUnitValue(isMg)), 0) { SubItems = g.ToList() }).ToList();
+            _notMarkedData = datas.Where(d => !d.IsBeforeMeal && !d.IsAfterMeal).GroupBy(d => (long)(d.DateTime.Ticks / bucketTicks)).Select(g => new Data(g.Min(gd => gd.DateTime), g.Average(d => d.GetUnitValue(isMg)), 0) { SubItems = g.ToList() }).ToList();
 
             InvalidateVisual();
         }
@@ -587,7 +586,6 @@ namespace MELVOLIN.Welraren.Controls
             // plot's bottom edge. Example: height 430 gives offset 30, the plot is 380 high, and
             // lines fall at 30, 80 … 380.
             var offsetY = this.ActualHeight % 100;
-            var offsetX = this.ActualWidth % 100;
 
             // X ticks start one pixel right of the plot's left edge, so the first large tick does
             // not overlap the y-axis ticks.
@@ -706,11 +704,12 @@ namespace MELVOLIN.Welraren.Controls
             Brush strokeBrush = brush.Clone();
             strokeBrush.Opacity = 0.5;
 
-            // The area is closed down to the baseline: it starts at (60, 0), the plot's
-            // bottom-left in flipped coordinates, and ends at the bottom-right corner added next.
+            // The area is closed down to the baseline: it starts at (dataArea.Left, 0), the
+            // plot's bottom-left in flipped coordinates, and ends at the bottom-right corner added
+            // next.
             var polyLine = new PolyLineSegment(data.Select(item => new Point(GetXFromDate(item.DateTime, dataArea), getYFromData(item.Value, ratio))), true);
             polyLine.Points.Add(new Point(dataArea.Right, 0));
-            var figure = new PathGeometry(new[] { new PathFigure(new Point(60, 0), new[] { polyLine }, false) });
+            var figure = new PathGeometry(new[] { new PathFigure(new Point(dataArea.Left, 0), new[] { polyLine }, false) });
             drawingContext.DrawGeometry(fillBrush, new Pen(strokeBrush, 1.0), figure);
 
             // Stops before the added corner point, so index i still matches data[i]. Points with
@@ -730,8 +729,8 @@ namespace MELVOLIN.Welraren.Controls
             var numerator = (date - DisplayStartDate).TotalMilliseconds;
             var denominator = (DisplayEndDate - DisplayStartDate).TotalMilliseconds;
 
-            var numPercent = numerator / denominator;
-            return dataArea.Width * numPercent + dataArea.Left;
+            var fraction = numerator / denominator;
+            return dataArea.Width * fraction + dataArea.Left;
         }
 
         protected double GetYFromValue(double value, double ratio)
@@ -788,12 +787,12 @@ namespace MELVOLIN.Welraren.Controls
             var ratio = (max - min) / dataAreaHeight;
             for (var y = 0; y < dataAreaHeight; y += 50)
             {
-                var html = new FormattedText((y * ratio + min).ToString(format), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Arial Bold"), 14, new SolidColorBrush(Color.FromRgb(105, 118, 131)));
-                html.TextAlignment = TextAlignment.Right;
+                var label = new FormattedText((y * ratio + min).ToString(format), CultureInfo.CurrentCulture, FlowDirection.LeftToRight, new Typeface("Arial Bold"), 14, new SolidColorBrush(Color.FromRgb(105, 118, 131)));
+                label.TextAlignment = TextAlignment.Right;
                 // Each label is flipped back around its own y so it reads upright under the outer
                 // y flip.
                 drawingContext.PushTransform(new ScaleTransform(1, -1) { CenterY = y });
-                drawingContext.DrawText(html, new Point(offsetX, y - html.Height / 2));
+                drawingContext.DrawText(label, new Point(offsetX, y - label.Height / 2));
                 drawingContext.Pop();
             }
         }

@@ -7,7 +7,7 @@ namespace MELVOLIN.Welraren.Converters
     public class DayOfWeekStringToBrushConverter : IValueConverter
     {
         static readonly SolidColorBrush _sunday = new SolidColorBrush(Color.FromRgb(255, 95, 95));
-        static readonly SolidColorBrush _satureday = new SolidColorBrush(Color.FromRgb(81, 145, 209));
+        static readonly SolidColorBrush _saturday = new SolidColorBrush(Color.FromRgb(81, 145, 209));
         static readonly SolidColorBrush _default = new SolidColorBrush(Color.FromRgb(105, 118, 131));
 
         #region IValueConverter Members
@@ -22,7 +22,7 @@ namespace MELVOLIN.Welraren.Converters
             }
             else if (System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortestDayNames[6].Equals(value))
             {
-                return _satureday;
+                return _saturday;
             }
 
             return _default;

@@ -99,7 +99,7 @@ namespace MELVOLIN.Welraren.Extensions
                 // Selector.Items.Count = 전체 항목 갯수
                 // ScrollViewer.ScrollableHeight = 스크롤 할 수 있는 범위 (최소값은 항상 0)
                 
-                int TargetIndex = (int)((double)Selector.Items.Count * ((double)e.Parameter / (double)ScrollViewer.ScrollableHeight));
+                int TargetIndex = (int)(Selector.Items.Count * ((double)e.Parameter / ScrollViewer.ScrollableHeight));
 
                 if (TargetIndex < 0)
                     TargetIndex = 0;
